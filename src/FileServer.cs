@@ -1,0 +1,203 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Net;
+using System.Diagnostics;
+using System.IO;
+using System.Web;
+using System.Collections.Specialized;
+
+namespace Wikiexe
+{
+    //obsługuje galerię i inne miejsca gdzie występuje współdzielenie do htmlki plików.
+    public class FileServer
+    {
+        [Inject]
+        public IRegisterUrl registerUrl { get; set; }
+
+        [Inject]
+        public IWikiDb wikidb { get; set; }
+
+        public void Start(string url)
+        {
+            registerUrl.RegisterUrl(url, requestHandler);
+        }
+
+        private void requestHandler(HttpListenerRequest request, HttpListenerResponse response)
+        {
+            NameValueCollection z = MyQueryStringParser.MyParseQueryString(request.RawUrl);
+            string title = z["title"];
+            title = HttpUtility.UrlDecode(title);
+            if (!wikidb.PageExists(title))
+            {
+                response.ContentType = "text";
+                Byte[] fnf = System.Text.Encoding.UTF8.GetBytes("File not found.");
+                response.StatusCode = 404;
+                response.ContentLength64 = fnf.Length;
+                response.OutputStream.Write(fnf, 0, fnf.Length);
+                response.OutputStream.Close();
+                return;
+            }
+            byte[] data = Convert.FromBase64String(wikidb.GetPageText(title));
+            data = Resize(z, data);
+            response.ContentType = "image/png";
+            response.ContentLength64 = data.Length;
+            response.OutputStream.Write(data, 0, data.Length);
+            response.OutputStream.Close();
+        }
+
+        private byte[] Resize(NameValueCollection z, byte[] b)
+        {
+            //parametry rozmiarów
+            if (z["width"] != null || z["height"] != null)
+            {
+                System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(new MemoryStream(b));
+
+                int w = bitmap.Width;
+                if (z["width"] != null)
+                    w = int.Parse(z["width"]);
+                int h;
+                if (z["height"] != null)
+                    h = int.Parse(z["height"]);
+                else
+                {
+                    h = (int)(bitmap.Height * ((float)w / (float)bitmap.Width));
+                }
+
+                bool enlarge = true;
+                if (z["enlarge"] != null)
+                {
+                    int x = int.Parse(z["enlarge"]);
+                    if (x == 0)
+                        enlarge = false;
+                    else if (x == 1)
+                        enlarge = true;
+                    else
+                        throw new Exception();
+                }
+
+                if (!enlarge && (h > bitmap.Height || w > bitmap.Width))
+                {
+                    //nie powiększa obrazka
+                    return b;
+                }
+                else
+                {
+                    System.Drawing.Bitmap scaled = ResizeBitmap(bitmap, w, h);
+                    using (MemoryStream ms = new MemoryStream())
+                    {
+                        scaled.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                        b = ms.ToArray();
+                    }
+                    scaled.Dispose();
+                    bitmap.Dispose();
+                }
+            }
+            return b;
+        }
+
+        public System.Drawing.Bitmap ResizeBitmap(System.Drawing.Bitmap b, int nWidth, int nHeight)
+		{
+			System.Drawing.Bitmap result = new System.Drawing.Bitmap(nWidth, nHeight);
+			using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage((System.Drawing.Image)result))
+				g.DrawImage(b, 0, 0, nWidth, nHeight);
+			return result;
+		}
+    }
+
+    //Jako lokalny serwer http obsługuje rendering tex do png aby obrazki latex mogły być wyświetlane na kililkunastu instancjach oglądarki.
+    public class LatexServer
+    {
+        public bool started = false;
+        public delegate void RequestHandler(HttpListenerRequest request, HttpListenerResponse response);
+        private string url;
+
+        [Inject]
+        public LatexCache latexcache { get; set; }
+
+        [Inject]
+        public IRegisterUrl registerUrl { get; set; }
+
+        public void Start(string url)
+        {
+            this.url = url;
+            registerUrl.RegisterUrl(url, requestHandler);
+        }
+
+        private void requestHandler(HttpListenerRequest request, HttpListenerResponse response)
+        {
+            string latexx = "";
+            if (request.RawUrl.Contains("?"))
+                latexx = request.RawUrl.Substring(request.RawUrl.IndexOf("?") + 1);
+            latexx = System.Web.HttpUtility.UrlDecode(latexx);
+            //W nazwie pliku tex może być #.
+            if (!latexcache.ContainsKey(latexx))
+                latexcache.Add(latexx, MathPng(latexx));
+            byte[] mathpng = latexcache.Get(latexx);
+            response.ContentType = "image/png";
+            response.ContentLength64 = mathpng.Length;
+            response.OutputStream.Write(mathpng, 0, mathpng.Length);
+            response.OutputStream.Close();
+        }
+
+        private object texlock = new object();
+
+        private byte[] MathPng(string tex)
+        {
+            byte[] retVal = new byte[] { };
+            lock (texlock)
+            {
+                //wygenerowanie tymczasowych plików.
+                string p = System.IO.Path.GetTempPath();
+                if (p.EndsWith("\\"))
+                    p = p.Substring(0, p.Length - 1);
+                string temptexfile = System.IO.Path.Combine(p, "math");
+                string temptexdata = LatexTemplate(tex);
+                System.IO.File.WriteAllText(temptexfile + ".tex", temptexdata);
+                string cmd = string.Format("\"{0}\\miktex\\bin\\latex.exe\"", miktexpath);
+                string args = string.Format("\"{0}.tex\" -output-directory=\"{1}\"", temptexfile, p);
+                ProcessStartInfo info = new ProcessStartInfo(cmd, args);
+                info.RedirectStandardOutput = true;
+                info.UseShellExecute = false;
+                info.CreateNoWindow = true;
+                var proc = Process.Start(info);
+                bool x = proc.WaitForExit(TexTimeout);
+                if (!x)
+                {
+                    proc.Kill();
+                    return retVal;
+                }
+                delete(temptexfile, ".log");
+                string cmd2 = string.Format("{0}\\miktex\\bin\\dvipng.exe", miktexpath);
+                string args2 = string.Format("\"{0}.dvi\" -T tight -o \"{0}.png\"", temptexfile);
+                info = new ProcessStartInfo(cmd2, args2);
+                info.RedirectStandardOutput = true;
+                info.UseShellExecute = false;
+                info.CreateNoWindow = true;
+                var proc2 = Process.Start(info);
+                proc2.WaitForExit();
+                retVal = System.IO.File.ReadAllBytes(temptexfile + ".png");
+                delete(temptexfile, ".png");
+                delete(temptexfile, ".dvi");
+                delete(temptexfile, ".tex");
+                delete(temptexfile, ".log");
+                delete(temptexfile, ".aux");
+            }
+            return retVal;
+        }
+
+        private static void delete(string temptexfile, string ext)
+        {
+            if (System.IO.File.Exists(temptexfile + ext))
+                System.IO.File.Delete(temptexfile + ext);
+        }
+
+        private string LatexTemplate(string tex)
+        {
+            string x = "\\nonstopmode\r\n\\documentclass[12pt]{article}\r\n\\usepackage{cancel}\r\n\\usepackage{amsmath}\r\n\\usepackage{amssymb}\r\n\\usepackage{amsthm}\r\n\\pagestyle{empty}\r\n\\begin{document}\r\n$$\r\n!!!TEX!!!\r\n$$\r\n\\end{document}";
+            return x.Replace("!!!TEX!!!", tex);
+        }
+        string miktexpath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\miktexportable";
+        static int TexTimeout = 10000;
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+
+namespace Wikiexe
+{
+    public class LatexCache
+    {
+        private string GetLatexCacheDirectory()
+        {
+            string retVal = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mathcache");
+            return retVal;
+        }
+
+        public bool ContainsKey(string tex)
+        {
+            if (!System.IO.Directory.Exists(GetLatexCacheDirectory()))
+                return false;
+            string fname = Utils.HashString(tex) + ".png";
+            return System.IO.File.Exists(TexFile(tex));
+        }
+
+        private string TexFile(string tex)
+        {
+            return System.IO.Path.Combine(GetLatexCacheDirectory(), Utils.HashString(tex) + ".png");
+        }
+
+        public void Add(string tex, Byte[] png)
+        {
+            string dddd = GetLatexCacheDirectory();
+            if (!System.IO.Directory.Exists(dddd))
+                System.IO.Directory.CreateDirectory(dddd);
+            System.IO.File.WriteAllBytes(TexFile(tex), png);
+        }
+
+        public byte[] Get(string tex)
+        { return System.IO.File.ReadAllBytes(TexFile(tex)); }
+
+        public void Clear()
+        {
+            if (!System.IO.Directory.Exists(GetLatexCacheDirectory()))
+                return;
+            foreach (string chuj in System.IO.Directory.GetFiles(GetLatexCacheDirectory()))
+            {
+                if (chuj.EndsWith(".png"))
+                    System.IO.File.Delete(chuj);
+            }
+            if (System.IO.Directory.GetFiles(GetLatexCacheDirectory()).Length == 0)
+                System.IO.Directory.Delete(GetLatexCacheDirectory());
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System.Text;
+using System.Web;
+
+
+namespace Wikiexe
+{
+    /// <summary>
+    /// Implements searching.
+    /// </summary>
+    public class PageSpecialSearch
+    {
+        #region inject
+        [Inject]
+        public PageArticle pagearticle { get; set; }
+        #endregion
+        #region functions
+        /// <summary>
+        /// Renders the article named by the search term.
+        /// </summary>
+        /// <param name="article"></param>
+        /// <param name="r"></param>
+        public string Render(string article, MyWebRequest r)
+        {
+            string searchterm = r.QueryString["search"];
+            string s1 = HttpUtility.UrlDecode(searchterm, System.Text.Encoding.UTF8);
+            string s2 = HttpUtility.UrlDecode(searchterm, System.Text.Encoding.ASCII);
+            return pagearticle.Render(searchterm);
+        }
+        #endregion
+    }
+}
