@@ -121,6 +121,7 @@ namespace Wikiexe
         public void Start(string url)
         {
             this.url = url;
+            started = true;
             registerUrl.RegisterUrl(url, requestHandler);
         }
 

@@ -12,7 +12,7 @@ namespace Wikiexe
         [Inject]
         public WikiSkinXml wikiskin { get; set; }
 
-        public string Render(string article, int? oldid)
+        public string Render(string article, int? oldid = null)
         {
             string a = renderer.Render(article, oldid);
 

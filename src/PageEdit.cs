@@ -20,7 +20,7 @@ namespace Wikiexe
         // Preview: show preview work of submittedtext
         // Diff: show diff of submittedtext vs artice version
         public enum PageEditType { Simple, Preview, Diff }
-        public string Render(string article, int? oldid, int? sectionid, PageEditType type, string submittedtext, string submittedsummary)
+        public string Render(string article, int? oldid, int? sectionid, PageEditType type, string submittedtext = null, string submittedsummary = null)
         {
             WikiSkinData ro = new WikiSkinData();
             ro.currentaction = WikiAction.Edit;

@@ -4,7 +4,7 @@ namespace Wikiexe
     using System.Text;
     using my.utils;
     using Wikiexe;
-    using WikiDbSqlite;
+    using static WikiDbSqlite;
 
     public class PageSpecialUpload : ISpecialPage
     {

@@ -2,7 +2,7 @@ namespace Wikiexe
 {
     public class WikiSkinData
     {
-        public string Content = "X content X";
+        public string Content = "";
         public string ContentSub = "";
         public int? editOldidLink = null;
         public bool SpecialPage = false;

@@ -1,0 +1,9 @@
+namespace Wikiexe
+{
+    /// <summary>
+    /// Marks a property that the container fills.
+    /// </summary>
+    public class InjectAttribute : Ninject.InjectAttribute
+    {
+    }
+}
