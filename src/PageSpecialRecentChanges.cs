@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Security;
 
 namespace Wikiexe
 {
@@ -14,6 +15,8 @@ namespace Wikiexe
         public WikiSkinXml skin { get; set; }
         [Inject]
         public IWikiDb db { get; set; }
+        [Inject]
+        public SiteUrls urls { get; set; }
         #endregion
         #region functions
         /// <summary>
@@ -27,11 +30,26 @@ namespace Wikiexe
             string s = "";
             s += "<recentchanges><rcdays>";
             IEnumerable<int> revs = db.GetRecentRevisions(100);
+            string day = null;
             foreach (int rev in revs)
             {
                 var revinfo = db.GetRevisionInfo(rev);
+                string date = revinfo.timestamp.ToString("yyyy-MM-dd");
+                if (date != day)
+                {
+                    if (day != null)
+                        s += "</rcday>";
+                    s += "<rcday>" + XmlTool.X("date", date);
+                    day = date;
+                }
+                s += "<rcitem>" + XmlTool.X("time", revinfo.timestamp.ToString("HH:mm"))
+                    + XmlTool.X("title", SecurityElement.Escape(revinfo.pagename))
+                    + XmlTool.X("link", SecurityElement.Escape(urls.ArticleUrlOld(revinfo.pagename, rev)))
+                    + XmlTool.X("author", SecurityElement.Escape(revinfo.contributor_name))
+                    + XmlTool.X("summary", SecurityElement.Escape(revinfo.summary)) + "</rcitem>";
             }
-            s += "<rcday><date>date</date></rcday>";
+            if (day != null)
+                s += "</rcday>";
             s += "</rcdays></recentchanges>";
             skindata.ContentSpecial = s;
             return skin.Render(pagetitle, skindata);

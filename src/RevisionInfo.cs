@@ -8,6 +8,7 @@ namespace Wikiexe
         public string contributor_name;
         public string summary;
         public bool minor;
+        public string pagename;
     }
 
     public enum WikiAction { View, Discuss, Edit, History }

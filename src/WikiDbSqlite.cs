@@ -352,10 +352,19 @@ namespace Wikiexe
 				rev.summary = commnt as string;
 				// Rows from before the minor column was added hold NULL, read as not minor.
 				rev.minor=(minor.GetType() != typeof(System.DBNull) && Convert.ToInt32(minor)!=0) ? true : false;
+				rev.pagename = GetRevisionPageName(revisionId);
 
 				return rev;
 			}
 			throw new Exception();
+		}
+
+		string GetRevisionPageName(int revisionId)
+		{
+			var cmd = sqliteConn.CreateCommand();
+			cmd.CommandText = "SELECT pages.title FROM pages, revisions WHERE pages.id=revisions.page_id AND revisions.id=?";
+			cmd.Parameters.Add(CreateParameter("id", DbType.Int32, revisionId, cmd));
+			return (string)cmd.ExecuteScalar();
 		}
 
 		public DateTime RevisionGetTime(string article, int revisionId)
@@ -609,7 +618,14 @@ namespace Wikiexe
 
 		public IEnumerable<int> GetRecentRevisions(int revisionId)
 		{
-			throw new NotImplementedException();
+			var cmd = sqliteConn.CreateCommand();
+			cmd.CommandText = "SELECT id FROM revisions ORDER BY timestamp DESC LIMIT ?";
+			cmd.Parameters.Add(CreateParameter("limit", DbType.Int32, revisionId, cmd));
+			using (var reader = cmd.ExecuteReader())
+			{
+				while (reader.Read())
+					yield return (Int32)(Int64)reader["id"];
+			}
 		}
 
 	}

@@ -292,5 +292,40 @@ namespace Wiki.Tests
                 Seed("MediaWiki:Logo", "", 0);
             }
         }
+
+        static int Edit(string page, string author, string summary, DateTime at)
+        {
+            Db.CommitPageText(new WikiDbSqlite.DbRevision(page, "text", author, summary, at, false));
+            return Revisions(page)[0];
+        }
+
+        [Fact]
+        public void RecentChangesListsTheNewestEditsUnderTheirDay()
+        {
+            int one = Edit("Recent One", "ann", "one & more", new DateTime(2100, 1, 1, 10, 0, 0));
+            int two = Edit("Recent Two", "ben", "two", new DateTime(2100, 1, 1, 11, 30, 0));
+            string page = Get("/wiki/Special:RecentChanges");
+            int day = page.IndexOf("<h4>2100-01-01</h4>");
+            int first = page.IndexOf("11:30 <a href=\"/wiki/Recent_Two?oldid=" + two + "\">Recent Two</a>");
+            int second = page.IndexOf("10:00 <a href=\"/wiki/Recent_One?oldid=" + one + "\">Recent One</a>");
+            Assert.True(day >= 0 && day < first && first < second);
+            int nextday = page.IndexOf("<h4>", day + 1);
+            Assert.True(nextday < 0 || nextday > second);
+            Assert.Contains("<span class=\"history-user\">ann</span>", page);
+            Assert.Contains("<span class=\"comment\">one &amp; more</span>", page);
+        }
+
+        [Fact]
+        public void RecentChangesOnTwoDaysMakeTwoDaysNewestFirst()
+        {
+            Edit("Recent Days", "cid", "earlier", new DateTime(2100, 1, 2, 9, 0, 0));
+            Edit("Recent Days", "cid", "later", new DateTime(2100, 1, 3, 9, 0, 0));
+            string page = Get("/wiki/Special:RecentChanges");
+            int laterday = page.IndexOf("<h4>2100-01-03</h4>");
+            int later = page.IndexOf(">later<");
+            int earlierday = page.IndexOf("<h4>2100-01-02</h4>");
+            int earlier = page.IndexOf(">earlier<");
+            Assert.True(laterday >= 0 && laterday < later && later < earlierday && earlierday < earlier);
+        }
     }
 }

@@ -78,6 +78,21 @@
     </ul>
   </xsl:template>
 
+  <xsl:template match="recentchanges">
+    <xsl:for-each select="rcdays/rcday">
+      <h4><xsl:value-of select="date"/></h4>
+      <ul class="special">
+        <xsl:for-each select="rcitem">
+          <li>
+            <xsl:value-of select="time"/><xsl:text> </xsl:text><a href="{link}"><xsl:value-of select="title"/></a> . .
+            <span class="history-user"><xsl:value-of select="author"/></span>
+            <span class="comment"><xsl:value-of select="summary"/></span>
+          </li>
+        </xsl:for-each>
+      </ul>
+    </xsl:for-each>
+  </xsl:template>
+
   <xsl:template match="uploadform">
     <form id="upload" method="post" action="{uploadlink}" enctype="multipart/form-data">
       <input type="file" name="wpUploadFile"/>
