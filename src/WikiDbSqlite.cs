@@ -182,7 +182,10 @@ namespace Wikiexe
 
 		public void CopyDatabase(string destfilename)
 		{
-			throw new NotImplementedException();
+			var cmd = sqliteConn.CreateCommand();
+			cmd.CommandText = "VACUUM INTO ?";
+			cmd.Parameters.Add(CreateParameter("file", DbType.String, destfilename, cmd));
+			cmd.ExecuteNonQuery();
 		}
 
 		public struct DbRevision
