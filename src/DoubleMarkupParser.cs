@@ -24,11 +24,15 @@ namespace Wikiexe
 					ret.Append(input.Substring(ptr));
 					break;
 				}
-				ret.Append(input.Substring(ptr, start1 - ptr));
-				ret.Append(newStart);
 				int end1 = input.IndexOf(origEnd, start1 + origStart.Length);
 				if (end1 == -1)
-					break; //error
+				{
+					//no end marker: the rest stays as it was
+					ret.Append(input.Substring(ptr));
+					break;
+				}
+				ret.Append(input.Substring(ptr, start1 - ptr));
+				ret.Append(newStart);
 				string wnutrze = input.Substring(start1 + origStart.Length, end1 - (start1 + origStart.Length));
                 if (render != null)
                     wnutrze = render(wnutrze);

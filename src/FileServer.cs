@@ -79,6 +79,7 @@ namespace Wikiexe
                 if (!enlarge && (h > bitmap.Height || w > bitmap.Width))
                 {
                     //nie powiększa obrazka
+                    bitmap.Dispose();
                     return b;
                 }
                 else
@@ -132,7 +133,7 @@ namespace Wikiexe
                 latexx = request.RawUrl.Substring(request.RawUrl.IndexOf("?") + 1);
             latexx = System.Web.HttpUtility.UrlDecode(latexx);
             //W nazwie pliku tex może być #.
-            if (!latexcache.ContainsKey(latexx))
+            if (!latexcache.ContainsKey(latexx) || latexcache.Get(latexx).Length == 0)
                 latexcache.Add(latexx, MathPng(latexx));
             byte[] mathpng = latexcache.Get(latexx);
             response.ContentType = "image/png";
@@ -162,6 +163,7 @@ namespace Wikiexe
                 info.UseShellExecute = false;
                 info.CreateNoWindow = true;
                 var proc = Process.Start(info);
+                proc.BeginOutputReadLine();
                 bool x = proc.WaitForExit(TexTimeout);
                 if (!x)
                 {

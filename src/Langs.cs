@@ -13,6 +13,7 @@ namespace Wikiexe
             get
             {
                 yield return langen;
+                yield return langpl;
             }
         }
 

@@ -65,7 +65,10 @@ namespace Wikiexe
 				{
 					int end = input.IndexOf("]]", i);
 					if (end == -1)
+					{
+						ret.Append(input.Substring(i));
 						break;
+					}
 					string wnutrze = input.Substring(i + 2, end - i - 2);
 					string celLinka;
 					string tekst;

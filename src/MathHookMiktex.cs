@@ -15,8 +15,8 @@ namespace Wikiexe
         public string Render(string input)
         {
             if (!latexserver.started) latexserver.Start("math");
-            input = MyUrlEncode(input);
-            string src = "/math?" + input;
+            string encoded = MyUrlEncode(input);
+            string src = "/math?" + encoded;
             return string.Format("<img src=\"{0}\" alt=\"{1}\"/>", src, System.Web.HttpUtility.HtmlEncode(input));
         }
 

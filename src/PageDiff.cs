@@ -9,6 +9,7 @@ namespace Wikiexe
 
     public class DiffMaker
     {
+        [ThreadStatic]
         static StringBuilder sb;
 
         public string MakeDiff(string a, string b)

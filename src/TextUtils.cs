@@ -6,7 +6,7 @@ namespace Wikiexe
 	{
 		public static bool SeeText(string s, int i, string p)
 		{
-			return i + p.Length < s.Length && s.Substring(i, p.Length) == p;
+			return i + p.Length <= s.Length && s.Substring(i, p.Length) == p;
 		}
 
 		public static string SubstringUntil(string s, int i, string to)

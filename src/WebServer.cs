@@ -136,6 +136,15 @@ namespace Wikiexe
             }
             catch (Exception)
             {
+                try
+                {
+                    context.Response.StatusCode = 500;
+                    context.Response.Close();
+                }
+                catch (Exception)
+                {
+                    context.Response.Abort();
+                }
             }
             System.Diagnostics.Debug.WriteLine("End: " + thisrequest.ToString() + " at " + System.DateTime.Now.ToString());
         }

@@ -20,7 +20,7 @@ namespace Wikiexe
         #endregion
         #region classmembers
         [ThreadStatic]
-        private HttpListenerRequest currentHttpListenerRequest;
+        private static HttpListenerRequest currentHttpListenerRequest;
         /// <summary>
         /// Contains the actual mapping of url to function that handles the url.
         /// New mappings are added via RegisterUrl().

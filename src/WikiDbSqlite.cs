@@ -147,7 +147,7 @@ namespace Wikiexe
 			{
 				var cmd = sqliteConn.CreateCommand();
 				cmd.CommandText = "SELECT id, title FROM pages";
-				var reader = cmd.ExecuteReader();
+				using (var reader = cmd.ExecuteReader())
 				while (reader.Read())
 				{
 					var id = reader["id"];
@@ -206,6 +206,7 @@ namespace Wikiexe
 		public void CommitPageText(IEnumerable<DbRevision> dbrev)
 		{
 			bool newfirstpage = false;
+			lock (sqliteConn) // one transaction at a time on the shared connection
 			using (var transaction = sqliteConn.BeginTransaction())
 			{
 				foreach (DbRevision c in dbrev)
@@ -282,7 +283,7 @@ namespace Wikiexe
 			var cmd = sqliteConn.CreateCommand();
 			cmd.CommandText = "SELECT id FROM pages WHERE title=?";
 			cmd.Parameters.Add(CreateParameter("title", DbType.String, pagename, cmd));
-			var reader = cmd.ExecuteReader();
+			using (var reader = cmd.ExecuteReader())
 			while (reader.Read())
 			{
 				var id = reader["id"];
@@ -307,7 +308,7 @@ namespace Wikiexe
 			cmd.CommandText = "SELECT title FROM pages WHERE title=?";
 			cmd.Parameters.Add(CreateParameter("title", DbType.String, pagename, cmd));
 
-			var reader = cmd.ExecuteReader();
+			using (var reader = cmd.ExecuteReader())
 			while (reader.Read())
 			{
 				return true;
@@ -340,7 +341,7 @@ namespace Wikiexe
 														  "FROM revisions WHERE id=?";
 			cmd.Parameters.Add(CreateParameter("id", DbType.Int32, revisionId, cmd));
 
-			var reader = cmd.ExecuteReader();
+			using (var reader = cmd.ExecuteReader())
 			while (reader.Read())
 			{
 				var timestamp = reader["timestamp"];
@@ -396,7 +397,7 @@ namespace Wikiexe
 			cmd.CommandText = "SELECT text FROM revisions WHERE id=?";
 			cmd.Parameters.Add(CreateParameter("id", DbType.String, revisionId, cmd));
 
-			var reader = cmd.ExecuteReader();
+			using (var reader = cmd.ExecuteReader())
 			while (reader.Read())
 			{
 				var id = reader["text"];
@@ -414,7 +415,7 @@ namespace Wikiexe
 				"ORDER BY timestamp DESC";
 			cmd.Parameters.Add(CreateParameter("title", DbType.String, pageName, cmd));
 
-			var reader = cmd.ExecuteReader();
+			using (var reader = cmd.ExecuteReader())
 			while (reader.Read())
 			{
 				var id = reader["id"];

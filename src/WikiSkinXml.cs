@@ -27,7 +27,8 @@ namespace Wikiexe
         [Inject]
         public Configuration conf {get; set;}
 
-        private WikiSkinData data;
+        [ThreadStatic]
+        private static WikiSkinData data;
 
         /// <summary>
         /// Renders HTML document
@@ -37,7 +38,7 @@ namespace Wikiexe
         /// <returns>generated xml document</returns>
         public string Render(string article, WikiSkinData data)
         {
-            this.data = data;
+            WikiSkinXml.data = data;
 
             string siteXslFile = conf.XsltFile;
 

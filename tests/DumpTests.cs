@@ -49,18 +49,8 @@ namespace Wiki.Tests
             return Path.Combine(Path.GetTempPath(), "wikidump-" + Guid.NewGuid() + extension);
         }
 
-        /// <summary>
-        /// The wiki leaves its readers to the finalizer; until it runs they keep a closed file locked.
-        /// </summary>
-        static void ReleaseClosedFiles()
-        {
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-        }
-
         static void Run(params string[] args)
         {
-            ReleaseClosedFiles();
             Program.Main(args);
         }
 
@@ -78,7 +68,6 @@ namespace Wiki.Tests
         /// </summary>
         static List<string> Pages(string wiki)
         {
-            ReleaseClosedFiles();
             var db = new WikiDbSqlite();
             db.OpenDatabase(wiki);
             try
@@ -111,6 +100,16 @@ namespace Wiki.Tests
         public void ImportStoresEachRevisionWithItsAuthorSummaryAndMinorFlag()
         {
             Assert.Equal(Imported, Pages(NewWiki(Dump)));
+        }
+
+        [Fact]
+        public void ImportGoesIntoTheWikiThatIsBeingServed()
+        {
+            Assert.Contains("Main Page", WikiServer.Get("/wiki/Main_Page"));
+            string file = TempFile(".xml");
+            File.WriteAllText(file, Dump);
+            Run(WikiServer.WikiFile, "import", file);
+            Assert.Contains("<p>second &lt;text&gt;</p>", WikiServer.Get("/wiki/Imported_Page"));
         }
 
         [Fact]

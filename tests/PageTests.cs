@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Net;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using Wikiexe;
 using Xunit;
 using static Wiki.Tests.WikiServer;
@@ -176,6 +178,12 @@ namespace Wiki.Tests
             Assert.Contains("<a href=\"/wiki/Diff_Page?oldid=" + r2 + "\">", page);
             Assert.Contains("<a href=\"/wiki/Diff_Page?diff=" + r1 + "&amp;oldid=" + r2 + "\">", page);
             Assert.Contains("<a href=\"/wiki/Diff_Page?diff=" + r3 + "&amp;oldid=" + r4 + "\">", page);
+
+            int long1 = Seed("Long Diff", string.Join("\n", Enumerable.Range(0, 400)), 20);
+            int long2 = Seed("Long Diff", string.Join("\n", Enumerable.Range(1, 400)), 10);
+            var paths = new[] { "/wiki/Long_Diff?diff=" + long1 + "&oldid=" + long2, "/wiki/Diff_Page?diff=" + r2 + "&oldid=" + r3 };
+            var pages = paths.Select(Get).ToList();
+            Parallel.For(0, 40, i => Assert.Equal(pages[i % 2], Get(paths[i % 2])));
         }
 
         [Fact]
@@ -221,6 +229,10 @@ namespace Wiki.Tests
             string error = Post("/wiki/Special%3aUpload", new Dictionary<string, string>(), "wpUploadFile", "Empty.png", new byte[0]);
             Assert.Contains("<p class=\"error\">", error);
             Assert.False(Db.PageExists("FileData:Empty.png"));
+
+            Parallel.For(0, 40, i => Assert.Contains("<p class=\"uploadok\">", Post("/wiki/Special%3aUpload", new Dictionary<string, string>(), "wpUploadFile", "Parallel" + i + ".png", png)));
+            for (int i = 0; i < 40; i++)
+                Assert.Equal(Convert.ToBase64String(png), Db.GetPageText("FileData:Parallel" + i + ".png"));
         }
 
         [Fact]
@@ -250,7 +262,7 @@ namespace Wiki.Tests
         public void MathIsServedFromTheLatexCache()
         {
             Seed("Math Page", "<math>a+b^2</math>", 5);
-            Assert.Contains("<p><img src=\"/math?a%2Bb%5E2\" alt=\"a%2Bb%5E2\"></p>", Get("/wiki/Math_Page"));
+            Assert.Contains("<p><img src=\"/math?a%2Bb%5E2\" alt=\"a+b^2\"></p>", Get("/wiki/Math_Page"));
             byte[] png = Png(7, 3);
             Kernel.Get<LatexCache>().Add("a+b^2", png);
             Assert.Equal(png, GetBytes("/math?a%2Bb%5E2"));
@@ -261,6 +273,8 @@ namespace Wiki.Tests
         {
             Assert.Contains("<xsl:stylesheet", Get("/skin/wiki.xsl"));
             Assert.Equal(File.ReadAllBytes(Path.Combine(Kernel.Get<Paths>().AppPath, "skin/skins/common/images/wiki.png")), GetBytes("/skin/skins/common/images/wiki.png"));
+            using (var response = Request("/skin/missing.css"))
+                Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
         }
 
         [Fact]

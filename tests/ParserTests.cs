@@ -22,6 +22,7 @@ namespace Wiki.Tests
         public void TextIsEscapedButApostrophesMakeBoldAndItalic()
         {
             Assert.Equal("<p>a &lt;b&gt; &amp; &quot;c&quot; <b>d</b> <i>e</i> it's</p>", Render("a <b> & \"c\" '''d''' ''e'' it's"));
+            Assert.Equal("<p><b>a</b> ''b</p>", Render("'''a''' ''b"));
         }
 
         [Fact]
@@ -51,7 +52,8 @@ namespace Wiki.Tests
         [Fact]
         public void TheHookRendersItsSpanRaw()
         {
-            Assert.Equal("<p>f: <img src=\"/math?x%3Cy\" alt=\"x%3Cy\"/> &lt;</p>", Render("f: <math>x<y</math> <"));
+            Assert.Equal("<p>f: <img src=\"/math?x%3Cy\" alt=\"x&lt;y\"/> &lt;</p>", Render("f: <math>x<y</math> <"));
+            Assert.Equal("<p>g: <img src=\"/math?z\" alt=\"z\"/> &lt;math&gt;open</p>", Render("g: <math>z</math> <math>open"));
         }
 
         [Fact]
@@ -72,7 +74,9 @@ namespace Wiki.Tests
             var parser = Kernel.Get<ILineParser>();
             Assert.Equal("<a href=\"/wiki/Main_Page\" title=\"Main Page\">home</a> <a href=\"/wiki/Nowhere\" title=\"Nowhere\" class=\"new\">Nowhere</a>.",
                 parser.ParseLine("[[Main Page|home]] [[Nowhere]][[Category:Hidden]]."));
+            Assert.Equal("polish. [[open", parser.ParseLine("polish[[Kategoria:Ukryta]]. [[open"));
             Assert.Equal("see <a href=\"http://example.com/x\">http://example.com/x</a> now", parser.ParseLine("see http://example.com/x now"));
+            Assert.Equal("bare <a href=\"http://\">http://</a>", parser.ParseLine("bare http://"));
         }
 
         [Fact]

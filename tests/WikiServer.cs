@@ -18,13 +18,14 @@ namespace Wiki.Tests
     /// </summary>
     public static class WikiServer
     {
+        public static readonly string WikiFile = Path.Combine(Path.GetTempPath(), "wikitest-" + Guid.NewGuid() + ".db");
         public static readonly WikiDbSqlite Db = new WikiDbSqlite();
         public static readonly StandardKernel Kernel;
         public static string Url;
 
         static WikiServer()
         {
-            Db.OpenDatabase(Path.Combine(Path.GetTempPath(), "wikitest-" + Guid.NewGuid() + ".db"));
+            Db.OpenDatabase(WikiFile);
             Kernel = Program.CreateKernel(Db);
             var server = Kernel.Get<WebServer>();
             var started = new ManualResetEvent(false);
@@ -34,6 +35,9 @@ namespace Wiki.Tests
             thread.Start();
             Assert.True(started.WaitOne(30000), "the server did not start");
             Url = "http://127.0.0.1:" + serverport;
+            // tests that send requests at once get a connection and a thread for each
+            ServicePointManager.DefaultConnectionLimit = 50;
+            ThreadPool.SetMinThreads(50, 50);
         }
 
         /// <summary>
