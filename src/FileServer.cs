@@ -61,7 +61,7 @@ namespace Wikiexe
                     h = int.Parse(z["height"]);
                 else
                 {
-                    h = (int)(bitmap.Height * ((float)w / (float)bitmap.Width));
+                    h = (int)(bitmap.Height * ((float)w / bitmap.Width));
                 }
 
                 bool enlarge = true;
@@ -100,7 +100,7 @@ namespace Wikiexe
         public System.Drawing.Bitmap ResizeBitmap(System.Drawing.Bitmap b, int nWidth, int nHeight)
 		{
 			System.Drawing.Bitmap result = new System.Drawing.Bitmap(nWidth, nHeight);
-			using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage((System.Drawing.Image)result))
+			using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(result))
 				g.DrawImage(b, 0, 0, nWidth, nHeight);
 			return result;
 		}

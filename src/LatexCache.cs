@@ -6,15 +6,13 @@ namespace Wikiexe
     {
         private string GetLatexCacheDirectory()
         {
-            string retVal = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mathcache");
-            return retVal;
+            return System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mathcache");
         }
 
         public bool ContainsKey(string tex)
         {
             if (!System.IO.Directory.Exists(GetLatexCacheDirectory()))
                 return false;
-            string fname = Utils.HashString(tex) + ".png";
             return System.IO.File.Exists(TexFile(tex));
         }
 

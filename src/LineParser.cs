@@ -104,7 +104,6 @@ namespace Wikiexe
 							//weź rozmiary
 							string[] pp = tekst.Split(new char[] { '|' });
 							int? width = null;
-							string caption = null;
 							bool thumb = false;
 							bool enlarge = false;
 							string extra = null;

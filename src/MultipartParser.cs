@@ -52,18 +52,17 @@ namespace Wikiexe
             while (true)
             {
                 StringReader sr = new StringReader(multipart.Substring(pos));
-                string a;		// key-value pair: key
-                string b;		// key-value pair: value
-                string c;		// key-value pair
-                string d;		// key-value pair
+                string key;
+                string value;
+                string partHeader;
                 sr.ReadLine();	// boundary line
-                c = sr.ReadLine();
-                a = c.Substring(c.IndexOf("name=\"") + "name=\"".Length);
-                a = a.Remove(a.Length - 1, 1);
-                d = sr.ReadLine();
-                b = sr.ReadToEnd();
-                b = b.Substring(0, b.IndexOf(boundary) - 2);
-                mp.Add(a, b);
+                partHeader = sr.ReadLine();
+                key = partHeader.Substring(partHeader.IndexOf("name=\"") + "name=\"".Length);
+                key = key.Remove(key.Length - 1, 1);
+                sr.ReadLine();	// blank line
+                value = sr.ReadToEnd();
+                value = value.Substring(0, value.IndexOf(boundary) - 2);
+                mp.Add(key, value);
                 if (multipart.IndexOf(boundary + "--") == multipart.IndexOf(boundary, pos + 1))
                 {
                     break;
@@ -87,22 +86,19 @@ namespace Wikiexe
             {
                 StringReader sr = new StringReader(multipart.Substring(pos));
                 string partHeader;
-                string bounda;
                 string partContentType;
-                string d;
+                string content;
                 sr.ReadLine();	// boundary line
                 partHeader = sr.ReadLine();
                 partContentType = sr.ReadLine();
-                string kvp = null;
                 if (partContentType.StartsWith("Content-Type"))
                 {
-                    kvp = partContentType;
-                    bounda = sr.ReadLine();
+                    sr.ReadLine();	// blank line
                 }
-                d = sr.ReadToEnd();
-                d = d.Substring(0, d.IndexOf(boundary) - 2);
+                content = sr.ReadToEnd();
+                content = content.Substring(0, content.IndexOf(boundary) - 2);
                 Part part = new Part();
-                part.data = e.GetBytes(d);
+                part.data = e.GetBytes(content);
                 part.partHeader = partHeader;
                 parts.Add(part);
                 if (multipart.IndexOf(boundary + "--") == multipart.IndexOf(boundary, pos + 1))
@@ -113,9 +109,8 @@ namespace Wikiexe
             }
 
             Dictionary<string, Part> mapnametopart = new Dictionary<string, Part>();
-            foreach (Part osi in parts)
+            foreach (Part p in parts)
             {
-                var p = osi;
                 mapnametopart.Add(p.Name, p);
             }
 

@@ -15,8 +15,7 @@ namespace Wikiexe
             if (qmark_index == -1 || qmark_index == rawUrl.Length - 1)
                 return new NameValueCollection();
             string qs = rawUrl.Substring(qmark_index + 1);
-            NameValueCollection qscoll = System.Web.HttpUtility.ParseQueryString(qs);
-            return qscoll;
+            return System.Web.HttpUtility.ParseQueryString(qs);
         }
     }
 }

@@ -26,8 +26,7 @@ namespace Wikiexe
             ro.Content = a;
             ro.currentaction = urls.Discuss(article) ? WikiAction.Discuss : WikiAction.View;
             ro.editOldidLink = oldid;
-            string ret6 = wikiskin.Render(article, ro);
-            return ret6;
+            return wikiskin.Render(article, ro);
         }
 
         private string viewcount = "This page has been accessed {0} times.";

@@ -24,7 +24,6 @@ namespace Wikiexe
             for (int i = 0; i < diffs.Length; i++)
             {
                 Diff.Item item = diffs[i];
-                int offset = item.StartB - k;
                 int s = k;
                 int e = Math.Min(item.StartB, sourcelines.Length);
                 while (k < e)
@@ -69,7 +68,7 @@ namespace Wikiexe
         }
         static void WriteLine(int nr, string type, string aText)
         {
-            string pre, post;
+            string pre;
             if (type == "d")
             {
                 pre = "<span class=\"diffdel\">";

@@ -65,8 +65,7 @@ namespace Wikiexe
 
             ro.ContentSpecial = editinfo;
 
-            string ret7 = wikiskin.Render(article, ro);
-            return ret7;
+            return wikiskin.Render(article, ro);
         }
 
         private static string OldVersionEditWarning(int oldid)

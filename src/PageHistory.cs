@@ -39,8 +39,7 @@ namespace Wikiexe
             sb.Append("</pagehistory>");
             ro.ContentSpecial = sb.ToString();
 
-            string ret8 = wikiskin.Render(article, ro);
-            return ret8;
+            return wikiskin.Render(article, ro);
         }
 
         private string MakeVersionItem(string article, int revisionId, int? previousRevId, int newestRevId)

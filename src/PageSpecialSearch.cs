@@ -22,8 +22,6 @@ namespace Wikiexe
         public string Render(string article, MyWebRequest r)
         {
             string searchterm = r.QueryString["search"];
-            string s1 = HttpUtility.UrlDecode(searchterm, System.Text.Encoding.UTF8);
-            string s2 = HttpUtility.UrlDecode(searchterm, System.Text.Encoding.ASCII);
             return pagearticle.Render(searchterm);
         }
         #endregion

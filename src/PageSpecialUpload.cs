@@ -65,12 +65,10 @@ namespace Wikiexe
         {
             var request = rr.CurrentHttpListenerRequest;
             string error = null;
-            System.IO.StreamReader s = new System.IO.StreamReader(request.InputStream);
             if (request.ContentType != null)
             {
                 System.IO.BinaryReader br = new System.IO.BinaryReader(request.InputStream);
                 byte[] buff = br.ReadBytes((int)request.ContentLength64);
-                string inputString = System.Text.Encoding.ASCII.GetString(buff);
                 var parts = MultipartParser.MyParseMultipart2(buff, request.Headers["Content-Type"]);
                 var partData = parts["wpUploadFile"];
                 if (partData.data.Length == 0)

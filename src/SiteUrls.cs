@@ -112,8 +112,7 @@ namespace Wikiexe
             {
                 if (l.NamespaceFile.Equals(PageName.GetNamespace(originalLink), StringComparison.CurrentCultureIgnoreCase) || l.NamespaceImage.Equals(PageName.GetNamespace(originalLink), StringComparison.CurrentCultureIgnoreCase))
                 {
-                    string retVal = l.NamespaceFileData + ":" + PageName.StripNamespace(originalLink);
-                    return retVal;
+                    return l.NamespaceFileData + ":" + PageName.StripNamespace(originalLink);
                 }
             }
             return null;

@@ -17,8 +17,7 @@ namespace Wikiexe
 			Update();
 			if (pagescache.ContainsKey(fulltemplatepagename))
 			{
-				bool retVal = pagescache[fulltemplatepagename] != null;
-				return retVal;
+				return pagescache[fulltemplatepagename] != null;
 			}
 			bool bd = db.PageExists(fulltemplatepagename);
 			if (!bd)

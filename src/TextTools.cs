@@ -24,8 +24,7 @@ namespace Wikiexe
                 // Because in multipart parsing we know boundary always exists.
                 throw new ArgumentException();
             }
-            string rv = s.Substring(i, j - i);
-            return rv;
+            return s.Substring(i, j - i);
         }
     }
 }

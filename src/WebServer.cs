@@ -128,7 +128,6 @@ namespace Wikiexe
             }
             if (context == null) return;
             System.Diagnostics.Debug.WriteLine("Start: " + thisrequest.ToString() + " at " + System.DateTime.Now.ToString());
-            HttpListenerRequest request = context.Request;      // Obtain a response object.
 
             try
             {

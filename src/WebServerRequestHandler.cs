@@ -190,9 +190,7 @@ namespace Wikiexe
                         }
                         else
                         {
-                            System.DateTime començ = System.DateTime.Now;
                             returnstring = article_page.Render(page, oldid);
-                            TimeSpan del = System.DateTime.Now - començ;
                         }
                     }
                 }
@@ -223,8 +221,7 @@ namespace Wikiexe
             }
             if (r.Headers["Content-Type"] == null)
                 return new Dictionary<string, string>();
-            System.Collections.Generic.Dictionary<string, string> mp = MultipartParser.MyParseMultipart(multipart, r.Headers["Content-Type"]);
-            return mp;
+            return MultipartParser.MyParseMultipart(multipart, r.Headers["Content-Type"]);
         }
         #endregion
         #region inject

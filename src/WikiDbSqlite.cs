@@ -348,7 +348,6 @@ namespace Wikiexe
 				var contributor_name = reader["contributor_name"];
 				var commnt = reader["comment"];
 				var minor = reader["minor"];
-				System.Type t=minor.GetType();
 
 				var rev = new RevisionInfo();
 				rev.timestamp = DateTime.Parse(timestamp.ToString());
