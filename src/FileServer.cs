@@ -25,8 +25,8 @@ namespace Wikiexe
 
         private void requestHandler(HttpListenerRequest request, HttpListenerResponse response)
         {
-            NameValueCollection z = MyQueryStringParser.MyParseQueryString(request.RawUrl);
-            string title = z["title"];
+            NameValueCollection query = MyQueryStringParser.MyParseQueryString(request.RawUrl);
+            string title = query["title"];
             title = HttpUtility.UrlDecode(title);
             if (!wikidb.PageExists(title))
             {
@@ -39,35 +39,35 @@ namespace Wikiexe
                 return;
             }
             byte[] data = Convert.FromBase64String(wikidb.GetPageText(title));
-            data = Resize(z, data);
+            data = Resize(query, data);
             response.ContentType = "image/png";
             response.ContentLength64 = data.Length;
             response.OutputStream.Write(data, 0, data.Length);
             response.OutputStream.Close();
         }
 
-        private byte[] Resize(NameValueCollection z, byte[] b)
+        private byte[] Resize(NameValueCollection query, byte[] b)
         {
             //parametry rozmiarów
-            if (z["width"] != null || z["height"] != null)
+            if (query["width"] != null || query["height"] != null)
             {
                 System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(new MemoryStream(b));
 
                 int w = bitmap.Width;
-                if (z["width"] != null)
-                    w = int.Parse(z["width"]);
+                if (query["width"] != null)
+                    w = int.Parse(query["width"]);
                 int h;
-                if (z["height"] != null)
-                    h = int.Parse(z["height"]);
+                if (query["height"] != null)
+                    h = int.Parse(query["height"]);
                 else
                 {
                     h = (int)(bitmap.Height * ((float)w / bitmap.Width));
                 }
 
                 bool enlarge = true;
-                if (z["enlarge"] != null)
+                if (query["enlarge"] != null)
                 {
-                    int x = int.Parse(z["enlarge"]);
+                    int x = int.Parse(query["enlarge"]);
                     if (x == 0)
                         enlarge = false;
                     else if (x == 1)
@@ -128,14 +128,14 @@ namespace Wikiexe
 
         private void requestHandler(HttpListenerRequest request, HttpListenerResponse response)
         {
-            string latexx = "";
+            string tex = "";
             if (request.RawUrl.Contains("?"))
-                latexx = request.RawUrl.Substring(request.RawUrl.IndexOf("?") + 1);
-            latexx = System.Web.HttpUtility.UrlDecode(latexx);
+                tex = request.RawUrl.Substring(request.RawUrl.IndexOf("?") + 1);
+            tex = System.Web.HttpUtility.UrlDecode(tex);
             //W nazwie pliku tex może być #.
-            if (!latexcache.ContainsKey(latexx) || latexcache.Get(latexx).Length == 0)
-                latexcache.Add(latexx, MathPng(latexx));
-            byte[] mathpng = latexcache.Get(latexx);
+            if (!latexcache.ContainsKey(tex) || latexcache.Get(tex).Length == 0)
+                latexcache.Add(tex, MathPng(tex));
+            byte[] mathpng = latexcache.Get(tex);
             response.ContentType = "image/png";
             response.ContentLength64 = mathpng.Length;
             response.OutputStream.Write(mathpng, 0, mathpng.Length);
@@ -164,8 +164,8 @@ namespace Wikiexe
                 info.CreateNoWindow = true;
                 var proc = Process.Start(info);
                 proc.BeginOutputReadLine();
-                bool x = proc.WaitForExit(TexTimeout);
-                if (!x)
+                bool exited = proc.WaitForExit(TexTimeout);
+                if (!exited)
                 {
                     proc.Kill();
                     return retVal;
@@ -197,8 +197,8 @@ namespace Wikiexe
 
         private string LatexTemplate(string tex)
         {
-            string x = "\\nonstopmode\r\n\\documentclass[12pt]{article}\r\n\\usepackage{cancel}\r\n\\usepackage{amsmath}\r\n\\usepackage{amssymb}\r\n\\usepackage{amsthm}\r\n\\pagestyle{empty}\r\n\\begin{document}\r\n$$\r\n!!!TEX!!!\r\n$$\r\n\\end{document}";
-            return x.Replace("!!!TEX!!!", tex);
+            string template = "\\nonstopmode\r\n\\documentclass[12pt]{article}\r\n\\usepackage{cancel}\r\n\\usepackage{amsmath}\r\n\\usepackage{amssymb}\r\n\\usepackage{amsthm}\r\n\\pagestyle{empty}\r\n\\begin{document}\r\n$$\r\n!!!TEX!!!\r\n$$\r\n\\end{document}";
+            return template.Replace("!!!TEX!!!", tex);
         }
         string miktexpath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + "\\miktexportable";
         static int TexTimeout = 10000;

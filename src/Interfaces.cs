@@ -16,7 +16,7 @@ namespace Wikiexe
         DateTime RevisionGetTime(string article, int revisionId);
         string RevisionGetContributorName(string article, int revisionId);
         string RevisionGetSummary(string article, int revisionId);
-        IEnumerable<int> GetRecentRevisions(int revisionId);
+        IEnumerable<int> GetRecentRevisions(int count);
     }
 
     public interface IArticleListChange

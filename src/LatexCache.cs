@@ -23,9 +23,9 @@ namespace Wikiexe
 
         public void Add(string tex, Byte[] png)
         {
-            string dddd = GetLatexCacheDirectory();
-            if (!System.IO.Directory.Exists(dddd))
-                System.IO.Directory.CreateDirectory(dddd);
+            string directory = GetLatexCacheDirectory();
+            if (!System.IO.Directory.Exists(directory))
+                System.IO.Directory.CreateDirectory(directory);
             System.IO.File.WriteAllBytes(TexFile(tex), png);
         }
 
@@ -36,10 +36,10 @@ namespace Wikiexe
         {
             if (!System.IO.Directory.Exists(GetLatexCacheDirectory()))
                 return;
-            foreach (string chuj in System.IO.Directory.GetFiles(GetLatexCacheDirectory()))
+            foreach (string file in System.IO.Directory.GetFiles(GetLatexCacheDirectory()))
             {
-                if (chuj.EndsWith(".png"))
-                    System.IO.File.Delete(chuj);
+                if (file.EndsWith(".png"))
+                    System.IO.File.Delete(file);
             }
             if (System.IO.Directory.GetFiles(GetLatexCacheDirectory()).Length == 0)
                 System.IO.Directory.Delete(GetLatexCacheDirectory());

@@ -41,8 +41,8 @@ namespace Wikiexe
 					while (positions.Contains(-1))
 						positions.Remove(-1);
 					positions.Sort();
-					int endd = positions[0];
-					string link = s.Substring(i, endd - i);
+					int linkEnd = positions[0];
+					string link = s.Substring(i, linkEnd - i);
 					string repl = string.Format("<a href=\"{0}\">{0}</a>", link);
 					ret.Append(repl);
 					i += link.Length;

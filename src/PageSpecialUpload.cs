@@ -17,7 +17,7 @@ namespace Wikiexe
         [Inject]
         public IWikiDb db { get; set; }
         [Inject]
-        public ICurrentHttpListenerRequest rr { get; set; }
+        public ICurrentHttpListenerRequest currentrequest { get; set; }
 
         public static byte[] ReadToEnd(System.IO.Stream stream)
         {
@@ -63,7 +63,7 @@ namespace Wikiexe
 
         public string Render()
         {
-            var request = rr.CurrentHttpListenerRequest;
+            var request = currentrequest.CurrentHttpListenerRequest;
             string error = null;
             if (request.ContentType != null)
             {

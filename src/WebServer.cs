@@ -131,7 +131,7 @@ namespace Wikiexe
 
             try
             {
-                r.ProcessRequest(context);
+                requesthandler.ProcessRequest(context);
             }
             catch (Exception)
             {
@@ -148,6 +148,6 @@ namespace Wikiexe
             System.Diagnostics.Debug.WriteLine("End: " + thisrequest.ToString() + " at " + System.DateTime.Now.ToString());
         }
         [Inject]
-        public IWebServerRequestHandler r { get; set; }
+        public IWebServerRequestHandler requesthandler { get; set; }
     }
 }

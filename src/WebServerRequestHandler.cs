@@ -69,7 +69,7 @@ namespace Wikiexe
             }
             catch (Exception ex)
             {
-                if (debug2)
+                if (RethrowErrors)
                     throw;
                 if (IsDebug)
                     s = SpecialStrings.prestart + ex.ToString() + SpecialStrings.preend;
@@ -306,12 +306,12 @@ namespace Wikiexe
         {
             string route = "/skin/";
             string skinpath = Path.Combine(paths.AppPath, "skin");
-            string stmp = context.Request.Url.AbsolutePath;
-            if (stmp.StartsWith(route))
+            string filename = context.Request.Url.AbsolutePath;
+            if (filename.StartsWith(route))
             {
-                stmp = stmp.Substring(route.Length);
+                filename = filename.Substring(route.Length);
 
-                string filepath = Path.Combine(skinpath, stmp);
+                string filepath = Path.Combine(skinpath, filename);
                 if (!filepath.StartsWith(skinpath))
                     throw new Exception("Trying to get out of shared disk directory!");
 
@@ -341,6 +341,6 @@ namespace Wikiexe
         #endregion
 
         bool IsDebug = true;
-        bool debug2 = false;
+        bool RethrowErrors = false;
     }
 }

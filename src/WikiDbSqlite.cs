@@ -31,20 +31,20 @@ namespace Wikiexe
 			cmd.ExecuteNonQuery();
 		}
 
-		EventHandler cr;
+		EventHandler articleListChange;
 
 		public event System.EventHandler ArticleListChange
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { cr += value; }
+			add { articleListChange += value; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { cr -= value; }
+			remove { articleListChange -= value; }
 		}
 
 		void ArticleListChangeInvoke()
 		{
-			if (cr != null)
-				cr(this, new EventArgs());
+			if (articleListChange != null)
+				articleListChange(this, new EventArgs());
 		}
 
 		public IEnumerable<string> AllPages
@@ -346,13 +346,13 @@ namespace Wikiexe
 			{
 				var timestamp = reader["timestamp"];
 				var contributor_name = reader["contributor_name"];
-				var commnt = reader["comment"];
+				var comment = reader["comment"];
 				var minor = reader["minor"];
 
 				var rev = new RevisionInfo();
 				rev.timestamp = DateTime.Parse(timestamp.ToString());
 				rev.contributor_name = (string)contributor_name;
-				rev.summary = commnt as string;
+				rev.summary = comment as string;
 				// Rows from before the minor column was added hold NULL, read as not minor.
 				rev.minor=(minor.GetType() != typeof(System.DBNull) && Convert.ToInt32(minor)!=0) ? true : false;
 				rev.pagename = GetRevisionPageName(revisionId);
@@ -619,11 +619,11 @@ namespace Wikiexe
 			return IPAddress.TryParse(s, out dummy);
 		}
 
-		public IEnumerable<int> GetRecentRevisions(int revisionId)
+		public IEnumerable<int> GetRecentRevisions(int count)
 		{
 			var cmd = sqliteConn.CreateCommand();
 			cmd.CommandText = "SELECT id FROM revisions ORDER BY timestamp DESC LIMIT ?";
-			cmd.Parameters.Add(CreateParameter("limit", DbType.Int32, revisionId, cmd));
+			cmd.Parameters.Add(CreateParameter("limit", DbType.Int32, count, cmd));
 			using (var reader = cmd.ExecuteReader())
 			{
 				while (reader.Read())

@@ -69,10 +69,10 @@ namespace Wikiexe
                         if(wikiXslt != "")
                         {       
                             tr = new XslCompiledTransform();
-                            XmlDocument xslphp = new XmlDocument();
-                            xslphp.XmlResolver = null;
-                            xslphp.LoadXml(wikiXslt);
-                            tr.Load(xslphp);
+                            XmlDocument xsldocument = new XmlDocument();
+                            xsldocument.XmlResolver = null;
+                            xsldocument.LoadXml(wikiXslt);
+                            tr.Load(xsldocument);
                         }
                     }
                 }
