@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
-using System.Net.Mail;
 using System.Collections;
 using HtmlAgilityPack;
 

@@ -8,10 +8,10 @@ namespace Wikiexe
 	{
 		public static string ParseDoubleMarkup(string input, string markup, string start, string end)
 		{
-			return ParseDoubleMarkup2(input, markup, markup, start, end, null);
+			return ParseDoubleMarkup(input, markup, markup, start, end, null);
 		}
 
-        public static string ParseDoubleMarkup2(string input, string origStart, string origEnd, string newStart, string newEnd, RenderDelegate render)
+        public static string ParseDoubleMarkup(string input, string origStart, string origEnd, string newStart, string newEnd, RenderDelegate render)
 		{
 			StringBuilder ret = new StringBuilder();
 			int ptr = 0;

@@ -74,7 +74,7 @@ namespace Wikiexe
         /// <summary>
         /// Parse multipart converting all data to byte[].
         /// </summary>
-        public static Dictionary<string, Part> MyParseMultipart2(byte[] multipartb, string contentType)
+        public static Dictionary<string, Part> MyParseMultipartParts(byte[] multipartb, string contentType)
         {
             Encoding e = Encoding.GetEncoding(1252);
             string multipart = e.GetString(multipartb);

@@ -154,7 +154,7 @@ namespace Wikiexe
         }
     }
 
-    public class PageDiff1
+    public class PageCharacterDiff
     {
         [Inject]
         public WikiSkinXml skin { get; set; }

@@ -2,7 +2,6 @@ namespace Wikiexe
 {
     using System;
     using System.Text;
-    using my.utils;
     using Wikiexe;
     using static WikiDbSqlite;
 
@@ -69,7 +68,7 @@ namespace Wikiexe
             {
                 System.IO.BinaryReader br = new System.IO.BinaryReader(request.InputStream);
                 byte[] buff = br.ReadBytes((int)request.ContentLength64);
-                var parts = MultipartParser.MyParseMultipart2(buff, request.Headers["Content-Type"]);
+                var parts = MultipartParser.MyParseMultipartParts(buff, request.Headers["Content-Type"]);
                 var partData = parts["wpUploadFile"];
                 if (partData.data.Length == 0)
                 {

@@ -35,7 +35,7 @@ namespace Wikiexe
         public string Render(string text, string pagename)
         {
             var hooked = new List<string>();
-            text = DoubleMarkupParser.ParseDoubleMarkup2(ExpandTemplates(text), hook.OrigStart, hook.OrigEnd, "", "",
+            text = DoubleMarkupParser.ParseDoubleMarkup(ExpandTemplates(text), hook.OrigStart, hook.OrigEnd, "", "",
                 delegate(string input)
                 {
                     hooked.Add(hook.Render(input));

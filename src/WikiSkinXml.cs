@@ -5,8 +5,6 @@ using System.Xml;
 using System.Xml.Xsl;
 using System.Xml.Serialization;
 using System.Xml.XPath;
-using ConsoleProgram;
-using Ninject;
 
 namespace Wikiexe
 {
